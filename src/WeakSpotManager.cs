@@ -513,7 +513,7 @@ namespace OreWeakSpots
         // ---------- colors ----------
         public Color CurrentColor()
         {
-            return Plugin.SpotColor.Value == SpotColorOption.Ciano ? new Color(0.35f, 0.75f, 1f) : new Color(1f, 0.78f, 0.25f);
+            return Plugin.SpotColor.Value == SpotColorOption.Azul ? new Color(0.35f, 0.75f, 1f) : new Color(1f, 0.78f, 0.25f);
         }
 
         private WeakSpot CreateSpot()
