@@ -15,7 +15,6 @@ internal static class Program
         string config = Path.Combine(AppContext.BaseDirectory, "BepInEx", "config");
         Console.WriteLine("== O BepInEx carrega o plug-in; configuração em " + Path.Combine(config, "oreweakspots.cfg"));
         _w = new World(config);
-        Console.WriteLine("(cada golpe dá 20 de picareta, ou de corte com o machado, e 5 contundente)");
         _w.Run(0.5f);
 
         Console.WriteLine("== Picareta na mão, mira no depósito de cobre e o primeiro golpe");
@@ -55,8 +54,10 @@ internal static class Program
 
     private static void Blow(string what, HitData hit)
     {
-        Console.WriteLine(what + ": dano aplicado de picareta " + hit.m_damage.m_pickaxe + ", corte " + hit.m_damage.m_chop
-            + ", contundente " + hit.m_damage.m_blunt + "; vida do cobre " + _w.Copper.m_health + ", da pedra " + _w.Stone.m_health);
+        // World.Swing gives each blow 20 of its tool's damage and 5 blunt; the line shows what landed.
+        string tool = hit.m_skill == Skills.SkillType.Pickaxes ? "picareta 20 → " + hit.m_damage.m_pickaxe : "corte 20 → " + hit.m_damage.m_chop;
+        Console.WriteLine(what + ": dano de " + tool + ", contundente 5 → " + hit.m_damage.m_blunt
+            + "; vida do cobre " + _w.Copper.m_health + ", da pedra " + _w.Stone.m_health);
         _w.Run(World.Frame);
     }
 

@@ -15,7 +15,10 @@ public class MarkingTests : Harness
         Plugin.SpotCount.Value = 4;
         // Part of the face lies farther than this from the eyes.
         Plugin.MaxDistance.Value = 2.2f;
-        List<Vector3> spots = Mark(w);
+        Mark(w);
+        // A crowded try waits half a second for the next one.
+        w.Run(3f);
+        List<Vector3> spots = w.Spots();
 
         Assert.Contains("Marcando rock4_copper $piece_deposit_copper (MineRock5) com 4 pontos fracos.", Log);
         Assert.Equal(4, spots.Count);
@@ -26,7 +29,8 @@ public class MarkingTests : Harness
             bool onFace = Math.Abs(s.z - b.min.z) < 0.001f || Math.Abs(s.x - b.min.x) < 0.001f || Math.Abs(s.x - b.max.x) < 0.001f || Math.Abs(s.y - b.max.y) < 0.001f;
             Assert.True(onFace && s.x >= b.min.x - 0.001f && s.x <= b.max.x + 0.001f && s.y >= b.min.y && s.y <= b.max.y + 0.001f, "off the rock: " + s);
             Assert.InRange(Vector3.Distance(w.Player.GetEyePoint(), s), 0f, Plugin.MaxDistance.Value);
-            for (int j = 0; j < i; j++) Assert.True(Vector3.Distance(spots[i], spots[j]) >= Plugin.MinSpacing.Value);
+            // Spacing is measured to the other spots' orbs, which stand up to 0.06 m off the surface.
+            for (int j = 0; j < i; j++) Assert.InRange(Vector3.Distance(spots[i], spots[j]), Plugin.MinSpacing.Value - 0.06f, 100f);
         }
     }
 

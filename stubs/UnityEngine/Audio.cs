@@ -14,19 +14,16 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         private float[] _data;
-
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
+        private int _channels;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, _data = new float[lengthSamples * channels] };
+            return new AudioClip { name = name, _channels = channels, _data = new float[lengthSamples * channels] };
         }
 
         public bool SetData(float[] data, int offsetSamples)
         {
-            Array.Copy(data, 0, _data, offsetSamples * channels, Math.Min(data.Length, _data.Length - offsetSamples * channels));
+            Array.Copy(data, 0, _data, offsetSamples * _channels, Math.Min(data.Length, _data.Length - offsetSamples * _channels));
             return true;
         }
     }
@@ -59,10 +56,7 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequestAsyncOperation
-    {
-        public bool isDone => true;
-    }
+    public class UnityWebRequestAsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {

@@ -10,7 +10,7 @@ using Object = UnityEngine.Object;
 
 public class Skills : MonoBehaviour
 {
-    public enum SkillType { None, Swords, Clubs, Axes, Pickaxes }
+    public enum SkillType { None, Axes, Pickaxes }
 }
 
 public class ItemDrop : MonoBehaviour
@@ -21,7 +21,6 @@ public class ItemDrop : MonoBehaviour
 
         public class SharedData
         {
-            public string m_name = "";
             public Skills.SkillType m_skillType;
         }
     }
@@ -91,8 +90,8 @@ public class HitData
 
     public struct DamageTypes
     {
-        public float m_blunt, m_slash, m_chop, m_pickaxe;
-        public float GetTotalDamage() => m_blunt + m_slash + m_chop + m_pickaxe;
+        public float m_blunt, m_chop, m_pickaxe;
+        public float GetTotalDamage() => m_blunt + m_chop + m_pickaxe;
     }
 }
 
