@@ -7,7 +7,6 @@ using UnityEngine;
 // copper deposit and swings. Each line says what the player would see.
 internal static class Program
 {
-    private static readonly Vector3 Face = new Vector3(0.5f, 0.7f, 1.9f);
     private static World _w;
 
     private static void Main()
@@ -18,8 +17,8 @@ internal static class Program
         _w.Run(0.5f);
 
         Console.WriteLine("== Picareta na mão, mira no depósito de cobre e o primeiro golpe");
-        _w.AimAt(Face);
-        Blow("primeiro golpe (só marca o minério)", _w.Swing(_w.Copper.Damage, Face));
+        _w.AimAt(World.Face);
+        Blow("primeiro golpe (só marca o minério)", _w.Swing(_w.Copper.Damage, World.Face));
         _w.Run(3f);
         ShowSpots();
 
@@ -33,7 +32,7 @@ internal static class Program
         Console.WriteLine("== Golpes que o plug-in ignora");
         Blow("golpe de machado", _w.Swing(_w.Copper.Damage, Spot(), Skills.SkillType.Axes));
         Blow("golpe de outro personagem", _w.Swing(_w.Copper.Damage, Spot(), Skills.SkillType.Pickaxes, _w.Other));
-        Blow("golpe na pedra comum", _w.Swing(_w.Stone.Damage, new Vector3(-5f, 0.7f, 1.9f)));
+        Blow("golpe na pedra comum", _w.Swing(_w.Stone.Damage, World.StoneFace));
         _w.Run(0.1f);
 
         Console.WriteLine("== Uma parte do depósito quebra");
@@ -50,7 +49,7 @@ internal static class Program
     }
 
     // The first open spot; with none open (the copper excluded, say) the aimed point.
-    private static Vector3 Spot() => _w.Spots().DefaultIfEmpty(Face).First();
+    private static Vector3 Spot() => _w.Spots().DefaultIfEmpty(World.Face).First();
 
     private static void Blow(string what, HitData hit)
     {

@@ -13,6 +13,9 @@ using UnityEngine.Audio;
 public class World
 {
     public const float Frame = 0.05f;
+    // Points on the front faces: the copper's right-hand part, and the plain stone.
+    public static readonly Vector3 Face = new Vector3(0.5f, 0.7f, 1.9f);
+    public static readonly Vector3 StoneFace = new Vector3(-5f, 0.7f, 1.9f);
 
     public readonly Plugin Plugin;
     public readonly Player Player;

@@ -71,7 +71,7 @@ public class CritTests : Harness
         bool IsOre(Action<HitData> damage)
         {
             int from = Log.Length;
-            w.Swing(damage, Face);
+            w.Swing(damage, World.Face);
             return Log.Substring(from).Contains(": aceito");
         }
 

@@ -10,8 +10,6 @@ using Xunit;
 
 public abstract class Harness
 {
-    // The copper deposit's front face, on its right-hand part.
-    protected static readonly Vector3 Face = new Vector3(0.5f, 0.7f, 1.9f);
     private readonly StringWriter _log = new StringWriter();
 
     protected Harness()
@@ -34,7 +32,7 @@ public abstract class Harness
     // The player aims at the copper and looks on while its spots open.
     protected static List<Vector3> Mark(World w)
     {
-        w.AimAt(Face);
+        w.AimAt(World.Face);
         w.Run(2f);
         return w.Spots();
     }

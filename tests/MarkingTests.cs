@@ -40,7 +40,7 @@ public class MarkingTests : Harness
         World w = Start();
         Plugin.SpotCount.Value = 1;
         Plugin.SpotLifetime.Value = 2f;
-        w.AimAt(Face);
+        w.AimAt(World.Face);
         w.Run(0.5f);
         Vector3 first = Assert.Single(w.Spots());
         w.Run(1f);
@@ -80,7 +80,7 @@ public class MarkingTests : Harness
             ("ActiveDuration with no hit nor aim", w => { Plugin.ActiveDuration.Value = 1f; w.AimAt(new Vector3(0f, 20f, 0f)); }),
             ("pickaxe put away", w => w.Player.m_rightItem = null),
             ("Enabled off", w => Plugin.Enabled.Value = false),
-            ("rock destroyed", w => { w.Copper.m_health = 1f; w.Swing(w.Copper.Damage, Face); }),
+            ("rock destroyed", w => { w.Copper.m_health = 1f; w.Swing(w.Copper.Damage, World.Face); }),
         };
         foreach (var (name, condition) in conditions)
         {

@@ -15,7 +15,7 @@ public class NumberColorTests : Harness
         Vector3 spot = Mark(w)[0];
         w.Swing(w.Copper.Damage, spot);
         // Within the crit's 1.5 s, but more than 4 m from it.
-        Vector3 onStone = new Vector3(-5f, 0.7f, 1.9f);
+        Vector3 onStone = World.StoneFace;
         w.Swing(w.Stone.Damage, onStone);
         w.Run(2f);
         Vector3 away = w.AwayFromSpots();

@@ -58,7 +58,7 @@ namespace BepInEx.Configuration
     {
         private readonly string _path;
         private readonly Dictionary<string, string> _read = new Dictionary<string, string>();
-        private readonly List<(string Section, string Key, Func<string> Lines)> _bound = new List<(string, string, Func<string>)>();
+        private readonly List<(string Section, Func<string> Lines)> _bound = new List<(string, Func<string>)>();
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
@@ -78,7 +78,7 @@ namespace BepInEx.Configuration
         {
             T value = _read.TryGetValue(section + "." + key, out string text) ? Parse<T>(text) : defaultValue;
             ConfigEntry<T> entry = new ConfigEntry<T>(value);
-            _bound.Add((section, key, () => "## " + description + "\n# Default value: " + Show(defaultValue) + "\n" + key + " = " + Show(entry.Value) + "\n"));
+            _bound.Add((section, () => "## " + description + "\n# Default value: " + Show(defaultValue) + "\n" + key + " = " + Show(entry.Value) + "\n"));
             Save();
             return entry;
         }
