@@ -63,9 +63,9 @@ namespace OreWeakSpots
             _quadMesh = MakeQuadMesh();
             // The built-in sphere primitive is created only to borrow its mesh; the object is
             // destroyed right away and the shared mesh kept.
-            GameObject gs = GameObject.CreatePrimitive(PrimitiveType.Sphere);
-            _sphereMesh = gs.GetComponent<MeshFilter>().sharedMesh;
-            UnityEngine.Object.Destroy(gs);
+            GameObject sphere = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            _sphereMesh = sphere.GetComponent<MeshFilter>().sharedMesh;
+            UnityEngine.Object.Destroy(sphere);
             // Shaders are tried in order and the first one found is kept.
             string[] names = { "Sprites/Default", "Legacy Shaders/Particles/Alpha Blended", "Unlit/Transparent", "UI/Default" };
             for (int i = 0; i < names.Length && _shader == null; i++)
@@ -193,8 +193,8 @@ namespace OreWeakSpots
             // Stone takes pickaxe damage and shrugs off chopping; a Destructible immune to the
             // pickaxe, or one that axes can hurt, is treated as not rock.
             bool stony = pick != HitData.DamageModifier.Immune && pick != HitData.DamageModifier.Ignore;
-            bool breakable = chop == HitData.DamageModifier.Immune || chop == HitData.DamageModifier.Ignore;
-            return stony && breakable;
+            bool axeProof = chop == HitData.DamageModifier.Immune || chop == HitData.DamageModifier.Ignore;
+            return stony && axeProof;
         }
 
         private static bool DropsMoreThanStone(Component rock, int depth)
@@ -487,16 +487,16 @@ namespace OreWeakSpots
                 // Only the target ore may answer; anything else is in the way.
                 if (!BelongsToTarget(hit.collider)) { blocked++; blocker = hit.collider.name + " (layer " + LayerMask.LayerToName(hit.collider.gameObject.layer) + ")"; continue; }
                 if (hit.distance > maxDist) { far++; continue; }
-                bool far2 = false;
+                bool tooClose = false;
                 for (int i2 = 0; i2 < _spots.Count; i2++)
                 {
                     WeakSpot o = _spots[i2];
                     if (o == self || !o.IsPlaced) continue;
                     // Spots not yet placed have no valid position and are ignored, as is the spot
                     // being moved, so it never counts as crowding itself.
-                    if (Vector3.Distance(o.Position, hit.point) < minSpacing) { far2 = true; break; }
+                    if (Vector3.Distance(o.Position, hit.point) < minSpacing) { tooClose = true; break; }
                 }
-                if (far2) { crowded++; continue; }
+                if (tooClose) { crowded++; continue; }
 
                 pos = hit.point;
                 normal = hit.normal;
