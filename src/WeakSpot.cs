@@ -173,7 +173,7 @@ namespace OreWeakSpots
             _color = color;
 
             // The quad starts at size 0.4 and grows to 1.6 over the flash.
-            GameObject quadGo = mgr.MakeQuad("Flash", transform, Duration);
+            GameObject quadGo = mgr.MakeQuad("Flash", transform, 0.4f);
             _quad = quadGo.transform;
             _mat = quadGo.GetComponent<MeshRenderer>().material;
 
@@ -197,12 +197,10 @@ namespace OreWeakSpots
             }
 
             float a = 1f - t;
-            _quad.localScale = Vector3.one * Mathf.Lerp(Duration, 1.6f, t);
-            // Duration (0.4) also serves as the whiten amount here, so changing it changes the
-            // flash tint too.
+            _quad.localScale = Vector3.one * Mathf.Lerp(0.4f, 1.6f, t);
             _mat.color = new Color(
-                Mathf.Lerp(_color.r, 1f, Duration), Mathf.Lerp(_color.g, 1f, Duration),
-                Mathf.Lerp(_color.b, 1f, Duration), a);
+                Mathf.Lerp(_color.r, 1f, 0.4f), Mathf.Lerp(_color.g, 1f, 0.4f),
+                Mathf.Lerp(_color.b, 1f, 0.4f), a);
             _light.intensity = 5f * a;
 
             Camera cam = Camera.main;
